@@ -6,7 +6,7 @@ using Telmeria.WS;
 namespace Telmeria {
     public class BugReporter
     {
-        private const string dispatcher = "https://api.vendor.example/_applications/common/r1/rest.dispatcher/";
+        private static readonly string dispatcher = Environment.GetEnvironmentVariable("TELMERIA_DISPATCHER") ?? "https://api.vendor.example/_applications/common/r1/rest.dispatcher/";
 
         public static bool AllowReportSending { get; set; }
 
