@@ -21,9 +21,10 @@ namespace Telmeria.Tests {
         [ModuleInitializer]
         internal static void StartDispatcher()
         {
-            Environment.SetEnvironmentVariable("TELMERIA_DISPATCHER", "http://127.0.0.1:18080/dispatcher/");
+            var address = "http://127.0.0.1:18080/dispatcher/";
+            Environment.SetEnvironmentVariable("TELMERIA_DISPATCHER", address);
             var listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:18080/dispatcher/");
+            listener.Prefixes.Add(address);
             listener.Start();
             Task.Run(() => {
                 while (true) {
