@@ -41,7 +41,7 @@ namespace Telmeria {
                 Level   = level,
             });
 
-            if ((int) level >= (int) _actualLogLevel) {
+            if (level >= _actualLogLevel) {
                 string report = string.Join(
                     "\n",
                     _buffer.Select(e => string.Format("<p>[<strong>{0}</strong> | {1} | {2}]<br/><pre>{3}</pre></p>", e.Level, e.Date, e.Method, e.Message))
